@@ -117,8 +117,7 @@ namespace EDIX
 					// Inserting before the last dot gives "out.xml" -> "out_EDI.xml". This relies
 					// on CheckExt having ensured a dot exists, because LastIndexOf would return -1
 					// and make Insert throw.
-					outputFile = outputFile.Insert(outputFile.LastIndexOf("."), "_EDI");
-					ediMessage.SerializeToFile(outputFile);
+					ediMessage.SerializeToFile(outputFile.Insert(outputFile.LastIndexOf("."), "_EDI"));
 				}
 			}
 
