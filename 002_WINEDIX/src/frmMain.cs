@@ -285,7 +285,7 @@ namespace WINEDIX
                         // The browser must exist before CreateCodePage, which docks it into the
                         // new tab, and before Navigate.
                         CreateNewBrowser(i);
-						tabControl1.TabPages.Add(CreateCodePage(objFiles[i].Substring(objFiles[i].LastIndexOf(@"\") + 1), objFiles[i], ref AxWebBrowser[i]));
+						tabControl1.TabPages.Add(CreateCodePage(Path.GetFileName(objFiles[i]), objFiles[i], ref AxWebBrowser[i]));
 
                         object flags = null, targetFrameName = null, postData = null, headers = null;
                         

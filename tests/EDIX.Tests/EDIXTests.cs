@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 
@@ -142,6 +143,21 @@ namespace EDIX.Tests
 		{
 			File.WriteAllText("bad.edi", "hello");
 			Assert.Contains("bad.edi", Assert.Throws<ArgumentException>(() => new EDIFACT.EDIMessage("bad.edi")).Message);
+		}
+
+		[Fact]
+		public void WindowConvertShowsOneTabPerMessage()
+		{
+			WINEDIX.frmMain form = new WINEDIX.frmMain();
+			Type type = typeof(WINEDIX.frmMain);
+			((TextBox)type.GetField("txtEdiFilename", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text = Path.Combine(folder, "orders.edi");
+			type.GetMethod("btnConvert_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+			TabControl tabs = (TabControl)type.GetField("tabControl1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+			Assert.Equal(2, tabs.TabPages.Count);
+			Assert.Equal("ORD001.xml", tabs.TabPages[0].Text);
+			Assert.Contains("<UNH01>ORD001</UNH01>", tabs.TabPages[0].Controls[0].Text);
+			Assert.Contains("<UNH01>ORD002</UNH01>", tabs.TabPages[1].Controls[0].Text);
+			form.Dispose();
 		}
 	}
 }
