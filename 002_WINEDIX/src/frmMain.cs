@@ -46,7 +46,7 @@ namespace WINEDIX
 			if( disposing )
 			{
                 if (AxWebBrowser != null)
-                    foreach (AxSHDocVw.AxWebBrowser awb in AxWebBrowser) awb.Dispose();
+                    foreach (AxSHDocVw.AxWebBrowser awb in AxWebBrowser) if (awb != null) awb.Dispose();
 
                 // Every file in the user app data folder is deleted, not only the ones this form
                 // saved, so nothing else should be stored there.
@@ -257,6 +257,12 @@ namespace WINEDIX
 						{
 							objEDI.Transform(txtXslFilename.Text, ref objXML);
 						}
+						else
+						{
+							MessageBox.Show("XSL file could not be found at specified location. Please select a valid File.",
+								"File Not Found", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							return;
+						}
 					}
 					else
 					{
@@ -265,12 +271,10 @@ namespace WINEDIX
                     // Old browsers are disposed before the array is replaced; otherwise the
                     // previous controls would stay alive with no reference left to dispose them.
                     if (AxWebBrowser != null)
-                        foreach (AxSHDocVw.AxWebBrowser awb in AxWebBrowser) awb.Dispose();
+                        foreach (AxSHDocVw.AxWebBrowser awb in AxWebBrowser) if (awb != null) awb.Dispose();
 
                     tabControl1.TabPages.Clear();
                     
-                    // objXML stays null when an XSL name is given but the file does not exist, so
-                    // this line throws and the general error handler shows the message.
                     string[] objFiles = new string[objXML.Length];
                     AxWebBrowser = new AxSHDocVw.AxWebBrowser[objXML.Length];
 

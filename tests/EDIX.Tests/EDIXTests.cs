@@ -150,13 +150,40 @@ namespace EDIX.Tests
 		{
 			WINEDIX.frmMain form = new WINEDIX.frmMain();
 			Type type = typeof(WINEDIX.frmMain);
-			((TextBox)type.GetField("txtEdiFilename", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text = Path.Combine(folder, "orders.edi");
-			type.GetMethod("btnConvert_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+			TextBox ediFilename = (TextBox)type.GetField("txtEdiFilename", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+			MethodInfo convert = type.GetMethod("btnConvert_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+			// A message box is closed as soon as it opens, and its title kept.
+			string titles = "";
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					if (open != form)
+					{
+						titles += open.Text + ";";
+						open.Close();
+						break;
+					}
+				}
+			};
+			timer.Start();
+			// The second message's reference number is no file name, so this convert stops midway.
+			File.WriteAllText("slash.edi", File.ReadAllText("orders.edi").Replace("ORD002", "ORD/2"));
+			ediFilename.Text = Path.Combine(folder, "slash.edi");
+			convert.Invoke(form, new object[] { null, EventArgs.Empty });
+			ediFilename.Text = Path.Combine(folder, "orders.edi");
+			convert.Invoke(form, new object[] { null, EventArgs.Empty });
 			TabControl tabs = (TabControl)type.GetField("tabControl1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 			Assert.Equal(2, tabs.TabPages.Count);
 			Assert.Equal("ORD001.xml", tabs.TabPages[0].Text);
 			Assert.Contains("<UNH01>ORD001</UNH01>", tabs.TabPages[0].Controls[0].Text);
 			Assert.Contains("<UNH01>ORD002</UNH01>", tabs.TabPages[1].Controls[0].Text);
+			ediFilename.Text = Path.Combine(folder, "slash.edi");
+			convert.Invoke(form, new object[] { null, EventArgs.Empty });
+			timer.Dispose();
+			Assert.Equal("Invalid File;Invalid File;", titles);
 			form.Dispose();
 		}
 	}
