@@ -9,7 +9,7 @@ namespace EDIX
 		[STAThread]
 		static void Main(string[] args)
 		{
-			string filterFile = "";
+			string ediFile = "";
 			string xsltFile = "";
 			string outputFile="";
 			
@@ -42,7 +42,7 @@ namespace EDIX
 						if (args.Length > i + 1)
 						{
 							i++;
-							filterFile = args[i];						
+							ediFile = args[i];						
 						}
 						else
 						{
@@ -96,9 +96,9 @@ namespace EDIX
 				}
 
 			
-			// The message is built even when -f was never given, in which case filterFile is an
+			// The message is built even when -f was never given, in which case ediFile is an
 			// empty string.
-			EDIFACT.EDIMessage ediMessage = new EDIFACT.EDIMessage(filterFile);
+			EDIFACT.EDIMessage ediMessage = new EDIFACT.EDIMessage(ediFile);
 			
 			if (isDisplayOutput) { ediMessage.Verbose = true;  }
 			// With both -v and -s, the console output comes from the file save step, so
@@ -129,7 +129,7 @@ namespace EDIX
 				if (!isStdXmlFile) { ediMessage.SerializeToXml(); }
 				// With -t and no -o, the transform output name is the EDI file path plus the
 				// counter macro, then given an extension by CheckExt.
-				if (outputFile == "") { outputFile = filterFile+"%I%"; }
+				if (outputFile == "") { outputFile = ediFile+"%I%"; }
 				EDIFACT.FileUtility.CheckExt(ref outputFile);
 				ediMessage.TransformToFile(xsltFile, outputFile);				
 			} 
@@ -142,11 +142,11 @@ namespace EDIX
 		{
 			string exefilename = "EDIX.exe";
 
-			string EDIFACT_versionNumber =
+			string versionNumber =
 				Assembly.GetExecutingAssembly().GetName().Version.ToString();
 			
 			System.Console.WriteLine("");
-			System.Console.WriteLine("{0} Version {1}\n", exefilename, EDIFACT_versionNumber);
+			System.Console.WriteLine("{0} Version {1}\n", exefilename, versionNumber);
 			System.Console.WriteLine("USAGE:\tEDIX -f ediFile -t transformFile.xslt -o saveAsFile.xml -s -v");
 			System.Console.WriteLine("");
 			System.Console.WriteLine("-----------------------------------------------------------------------");
